@@ -158,7 +158,7 @@ namespace XlsxImportExport.import
 					
 					// CHECKING POSSIBLE DATA TYPES
 					
-					if (worksheet.Cell(iRow, iCol).DataType == XLCellValues.Number) {
+					if (worksheet.Cell(iRow, iCol).DataType == XLDataType.Number) {
 						// Numeric from scientific notation
 						element = worksheet.Cell(iRow, iCol).Value.ToString();
 						
@@ -187,7 +187,7 @@ namespace XlsxImportExport.import
 							// Formulaic number cells (could be the result of any formula, e.g. "2+3") OR
 							// Formulaic text cells written by another application, e.g MS-Excel OR
 							// Formulaic text cells written by the library itself (multiline text is accepted)
-							element = worksheet.Cell(iRow, iCol).ValueCached;
+							element = worksheet.Cell(iRow, iCol).CachedValue.ToString();
 							if ( element.StartsWith("#") ) {
 								// e.g #N/A error message
 								element =  "\"" + element + "\"";
