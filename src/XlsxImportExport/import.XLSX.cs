@@ -95,7 +95,7 @@ namespace XlsxImportExport.import
 			{
 				// As is, plugin fails if XLSX file is used by another process (e.g. MS Excel).
 				// Create a temporary workaround copying the file in disk for opening it
-				tempFile = Path.Combine(Path.GetTempPath(), Path.GetFileName(fileName) + ".tmp");
+				tempFile = Path.Combine(Path.GetTempPath(), "tmp_" + Path.GetFileName(fileName));
 				File.Copy(fileName, tempFile, true);
 				fileName = tempFile;
 			}

@@ -73,6 +73,14 @@ namespace XlsxImportExport.Tests
 		}
 
 		[Fact]
+		public void ImportsFileHeldOpenByAnotherProgram()
+		{
+			Run("exportData.XLSX(mat(1,2,3,4,2,2),\"held.xlsx\")");
+			using (File.Open(Path.Combine(folder, "held.xlsx"), FileMode.Open, FileAccess.Read, FileShare.Read))
+				Assert.Equal("mat(1,2,3,4,2,2)", Run("importData.XLSX(\"DIR/held.xlsx\",\"SMath Studio Data\")"));
+		}
+
+		[Fact]
 		public void ReportsErrors()
 		{
 			using (var workbook = new XLWorkbook())
