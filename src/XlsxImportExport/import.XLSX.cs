@@ -137,10 +137,10 @@ namespace XlsxImportExport.import
 				int[] iniCoord = SharedFunctions.spreadsheetCellTag2num(fromCellText);
 				int[] endCoord = SharedFunctions.spreadsheetCellTag2num(toCellText);
 				
-				iniRow = (int)System.Math.Min(iniCoord[0],endCoord[0]);
-				iniCol = (int)System.Math.Min(iniCoord[1],endCoord[1]);
-				endRow = (int)System.Math.Max(iniCoord[0],endCoord[0]);
-				endCol = (int)System.Math.Max(iniCoord[1],endCoord[1]);
+				iniRow = System.Math.Min(iniCoord[0],endCoord[0]);
+				iniCol = System.Math.Min(iniCoord[1],endCoord[1]);
+				endRow = System.Math.Max(iniCoord[0],endCoord[0]);
+				endCol = System.Math.Max(iniCoord[1],endCoord[1]);
 			}
 			
 			// Calculate rows and columns of the selection
