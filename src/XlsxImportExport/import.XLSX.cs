@@ -235,9 +235,7 @@ namespace XlsxImportExport.import
 			resultTerms.AddRange(Converter.ToTerms(nCols.ToString()));
 			resultTerms.Add(new Term(Functions.Mat, TermType.Function, 2+nRows*nCols));
 			
-			Term[] result = Decision.Preprocessing(resultTerms.ToArray(),ref context);
-			
-			return result;
+			return Decision.Preprocessing(resultTerms.ToArray(),ref context);
 		}
 	}
 }
